@@ -1,0 +1,7 @@
+namespace RoutingHelper
+{
+    public enum ForwardProtocol
+    {
+        NETMGMT = 3
+    }
+}
