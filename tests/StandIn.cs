@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+
+namespace Tests
+{
+    /// <summary>
+    ///     Lays the wireless stand-in's file for a test: a secured dock seen by both adapters and an open dock
+    ///     seen by the WiGig adapter, nothing connected.
+    /// </summary>
+    internal static class StandIn
+    {
+        public const string SecuredDock = "AA:00:00:00:00:01";
+        public const string OpenDock = "AA:00:00:00:00:02";
+        public const string Key = "87654321";
+        public static readonly Guid WiGig = new Guid("00000000-0000-0000-0000-0000000011ad");
+        public static readonly Guid WiFi = new Guid("00000000-0000-0000-0000-0000000011ac");
+        public static readonly string FilePath = Path.Combine(Path.GetTempPath(), "wireless-standin-tests.txt");
+
+        public static void Reset()
+        {
+            Environment.SetEnvironmentVariable("WIRELESS_STANDIN_FILE", FilePath);
+            File.WriteAllLines(FilePath, new[]
+            {
+                "adapter " + WiGig + " 21 11ad 10.11.12.13 25 WiGig Test WiGig Adapter",
+                "adapter " + WiFi + " 22 11ac 10.11.14.13 35 Wi-Fi Test Wi-Fi Adapter",
+                "dock " + SecuredDock + " " + Key + " Secured Dock",
+                "dock " + OpenDock + " - Open Dock",
+                "network " + SecuredDock + " 11ac Secured-ac",
+                "network " + SecuredDock + " 11ad Secured-ad",
+                "network " + OpenDock + " 11ad Open-ad"
+            });
+        }
+    }
+}
