@@ -5,7 +5,7 @@ namespace Tests
 {
     /// <summary>
     ///     Lays the wireless stand-in's file for a test: a secured dock seen by both adapters and an open dock
-    ///     seen by the WiGig adapter, nothing connected.
+    ///     seen by the WiGig adapter, nothing connected, no profile saved.
     /// </summary>
     internal static class StandIn
     {
@@ -16,8 +16,12 @@ namespace Tests
         public static readonly Guid WiFi = new Guid("00000000-0000-0000-0000-0000000011ac");
         public static readonly string FilePath = Path.Combine(Path.GetTempPath(), "wireless-standin-tests.txt");
 
+        public static readonly string ProfilesPath = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Brabevik", "DockProfiles.xml");
+
         public static void Reset()
         {
+            File.Delete(ProfilesPath);
             Environment.SetEnvironmentVariable("WIRELESS_STANDIN_FILE", FilePath);
             File.WriteAllLines(FilePath, new[]
             {

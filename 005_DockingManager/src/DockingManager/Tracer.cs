@@ -22,13 +22,5 @@ namespace DockingManager
                 Trace.WriteLine(string.Format("{0} - {1}", _clientName, string.Format(format, args)));
             }
         }
-
-        public void WriteWarningLog(string format, params object[] args)
-        {
-            lock (_locker)
-            {
-                Trace.TraceWarning("{0} - {1}", _clientName, string.Format(format, args));
-            }
-        }
     }
 }

@@ -1,0 +1,7 @@
+namespace DockingManager
+{
+    public class DockResult
+    {
+        public DockError Result { get; set; }
+    }
+}

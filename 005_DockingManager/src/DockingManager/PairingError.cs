@@ -1,0 +1,11 @@
+namespace DockingManager
+{
+    public enum PairingError
+    {
+        Succeeded,
+        NotFound,
+        AlreadyPaired,
+        UnsupportedPairingMethod,
+        InvalidKey
+    }
+}
