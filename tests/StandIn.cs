@@ -1,5 +1,9 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
+using DockingManager.LinkManager;
 
 namespace Tests
 {
@@ -33,6 +37,30 @@ namespace Tests
                 "network " + SecuredDock + " 11ad Secured-ad",
                 "network " + OpenDock + " 11ad Open-ad"
             });
+        }
+
+        public static bool IsDocked(string dockId)
+        {
+            using (var linkManager = new LinkManager())
+            {
+                return linkManager.ScanAsync(true).Result.Single(d => d.DockId == dockId).IsDocked;
+            }
+        }
+
+        public static bool WaitUntil(Func<bool> condition, int milliseconds = 20000)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.ElapsedMilliseconds > milliseconds)
+                {
+                    return false;
+                }
+
+                Thread.Sleep(100);
+            }
+
+            return true;
         }
     }
 }

@@ -47,8 +47,8 @@ namespace DockingService
 			{
 				// init LogsCleaner
 				LogsCleaner.TracerInstance = _tracer;
-				LogsCleaner.Interval = (int)Settings.Default.LogsCleanerIntervalMinutes;
-				LogsCleaner.MaxLogsSize = (int)Settings.Default.LogsCleanerMaxSizeMB;
+				LogsCleaner.Interval = (int)Properties.Settings.Default.LogsCleanerIntervalMinutes;
+				LogsCleaner.MaxLogsSize = (int)Properties.Settings.Default.LogsCleanerMaxSizeMB;
 				LogsCleaner.Start();
 			}
 			catch (Exception)

@@ -1,5 +1,3 @@
-using Commons.Core;
-using Commons.Core.Interfaces;
 using NETWORKLIST;
 using System;
 using System.Collections.Generic;
