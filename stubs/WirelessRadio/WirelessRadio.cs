@@ -239,7 +239,10 @@ namespace WirelessRadio
                 lines.Add(string.Format("connected {0} {1}", adapterId, ssid));
             }
 
-            File.WriteAllLines(_filePath, lines);
+            // Written aside then renamed into place, so that another process never reads half a file.
+            var temporaryPath = _filePath + "." + Guid.NewGuid().ToString("N");
+            File.WriteAllLines(temporaryPath, lines);
+            File.Replace(temporaryPath, _filePath, null);
         }
 
         #endregion
