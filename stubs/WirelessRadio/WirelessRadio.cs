@@ -116,7 +116,7 @@ namespace WirelessRadio
         public bool CheckKey(string ssid, string key)
         {
             var network = Read().Networks.FirstOrDefault(n => n.Ssid == ssid);
-            return network != null && (network.Dock.Key == null || network.Dock.Key == key);
+            return network != null && TakesKey(network.Dock, key);
         }
 
         /// <summary>
@@ -130,8 +130,7 @@ namespace WirelessRadio
                 var state = Read();
                 adapter = state.Adapters.FirstOrDefault(a => a.Id == adapterId);
                 var network = state.Networks.FirstOrDefault(n => n.Ssid == ssid);
-                if (adapter == null || network == null || network.Is11ad != adapter.Is11ad
-                    || (network.Dock.Key != null && network.Dock.Key != key))
+                if (adapter == null || network == null || network.Is11ad != adapter.Is11ad || !TakesKey(network.Dock, key))
                 {
                     return false;
                 }
@@ -214,6 +213,14 @@ namespace WirelessRadio
             }).ToArray();
 
             return new State { Adapters = adapters, Networks = networks };
+        }
+
+        /// <summary>
+        ///     True when the key is the dock's, or the dock is open.
+        /// </summary>
+        private static bool TakesKey(Dock dock, string key)
+        {
+            return dock.Key == null || dock.Key == key;
         }
 
         private static string[] Fields(string record, int count)

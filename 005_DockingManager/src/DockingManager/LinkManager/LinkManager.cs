@@ -42,14 +42,9 @@ namespace DockingManager.LinkManager
         /// <summary>
         ///     Scans every adapter and groups what they see into one dock a dock id.
         /// </summary>
-        /// <param name="isFreshScan">True for a new scan; false takes the last scan's docks where there are any.</param>
+        /// <param name="isFreshScan">True for a fresh scan, which is what the radio always makes.</param>
         public Task<DockStation[]> ScanAsync(bool isFreshScan)
         {
-            if (!isFreshScan && _cachedScanResults.Length > 0)
-            {
-                return Task.FromResult(_cachedScanResults);
-            }
-
             return Task.Run(() =>
             {
                 var entries = _radio.GetAdapters().SelectMany(adapter => _radio.Scan(adapter.Id)
