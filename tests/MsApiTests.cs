@@ -77,16 +77,18 @@ namespace Tests
         }
 
         [Fact]
-        public void WrongPinFailsAndTheCachedPairingThenCompletes()
+        public void WrongPinFailsAndANewPairingThenCompletes()
         {
             Assert.Equal(ErrorCodes.SUCCESS, Begin(StandIn.SecuredDock, PairingMethodsEnum.PinEntry, out var needInput, out var pairingId));
             Assert.Equal(1, needInput);
             Assert.Equal(ErrorCodes.ERROR_GEN_FAILURE, Complete(pairingId, "11111111", new DockProfile()));
 
             Assert.Equal(ErrorCodes.SUCCESS, Begin(StandIn.SecuredDock, PairingMethodsEnum.PinEntry, out needInput, out var retryId));
-            Assert.Equal(pairingId, retryId);
-            var profile = Profile(StandIn.SecuredDock);
+            Assert.Equal(1, needInput);
+            Assert.NotEqual(pairingId, retryId);
+            var profile = new DockProfile();
             Assert.Equal(ErrorCodes.SUCCESS, Complete(retryId, StandIn.Key, profile));
+            Assert.Equal(StandIn.SecuredDock, profile.Bssid);
             Assert.Equal("Host's name", profile.DisplayName);
             Assert.False(profile.AutoConnect);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace WiGigMsApiLogic
@@ -14,11 +15,17 @@ namespace WiGigMsApiLogic
 
         public Guid DeviceId;
 
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = Constants.MaxDockName)]
-        public string Bssid;
-
         [MarshalAs(UnmanagedType.ByValArray, SizeConst = Constants.MacLen)]
         public byte[] HardwareAddress = new byte[Constants.MacLen];
+
+        /// <summary>
+        /// The hardware address as text, XX:XX:XX:XX:XX:XX (the dock's id).
+        /// </summary>
+        public string Bssid
+        {
+            get { return BitConverter.ToString(HardwareAddress).Replace('-', ':'); }
+            set { HardwareAddress = value.Split(':').Select(b => Convert.ToByte(b, 16)).ToArray(); }
+        }
 
         /// <summary>
         /// The pairing methods the dock allows (PairingMethodsEnum flags).
