@@ -81,6 +81,7 @@ namespace Tests
         [Fact]
         public void ListenerWritesTheLevelsItLetsThroughAndKeepsPreviousLogs()
         {
+            Directory.CreateDirectory(LogsFolder);
             foreach (var old in Directory.GetFiles(LogsFolder, "ListenerTest*"))
             {
                 File.Delete(old);
