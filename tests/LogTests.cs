@@ -46,8 +46,10 @@ namespace Tests
             Assert.Equal(skipDeletion, fileData.SkipDeletion);
         }
 
-        [Fact]
-        public void ParseFolderTrimsTheLargestGroupsOldestFirst()
+        [Theory]
+        [InlineData(30)]
+        [InlineData(40, "WirelessDock.log.2014-12-15")]
+        public void ParseFolderTrimsTheLargestGroupsOldestFirst(int maxLogsSize, params string[] alsoKept)
         {
             var folder = Path.Combine(Path.GetTempPath(), "LogsCleanerTest");
             if (Directory.Exists(folder))
@@ -71,10 +73,12 @@ namespace Tests
             }
 
             LogsCleaner.TracerInstance = new Tracer("LogsCleanerTest");
+            LogsCleaner.MaxLogsSize = maxLogsSize;
             LogsCleaner.ParseFolder(folder);
 
             var left = Directory.GetFileSystemEntries(folder).Select(Path.GetFileName).OrderBy(f => f);
-            Assert.Equal(new[] { "DockingService.log", "DockingService_1.log", "DockingService_previous.log", "WirelessDock.log", "WirelessDock_1.log" }, left);
+            var kept = new[] { "DockingService.log", "DockingService_1.log", "DockingService_previous.log", "WirelessDock.log", "WirelessDock_1.log" };
+            Assert.Equal(kept.Concat(alsoKept).OrderBy(f => f), left);
             Directory.Delete(folder, true);
         }
 

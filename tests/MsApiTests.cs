@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Text;
 using System.Threading;
 using WiGigMsApiLogic;
@@ -74,6 +75,25 @@ namespace Tests
             Assert.Equal(24, secured.PairingMethods);
             Assert.False(secured.Paired);
             Assert.Equal(129, docks.Find(d => d.Bssid == StandIn.OpenDock).PairingMethods);
+        }
+
+        [Fact]
+        public void QueryThatCannotScanEndsWithAFailure()
+        {
+            File.Delete(StandIn.FilePath);
+            var ended = new ManualResetEvent(false);
+            var endResult = ErrorCodes.SUCCESS;
+            QueryVisibleResults callback = (id, context, error, dock) =>
+            {
+                endResult = error;
+                ended.Set();
+            };
+            ulong queryId = 0;
+
+            Assert.Equal(ErrorCodes.SUCCESS, MsApi.QueryVisibleDocks(IntPtr.Zero, QueryTypeEnum.ActiveQuery, callback, ref queryId));
+            Assert.True(ended.WaitOne(10000), "the query never ended");
+            Assert.Equal(ErrorCodes.ERROR_GEN_FAILURE, endResult);
+            MsApi.EndQueryVisibleDocks(queryId);
         }
 
         [Fact]

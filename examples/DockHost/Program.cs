@@ -119,6 +119,7 @@ namespace DockHost
             Print("QueryVisibleDocks", MsApi.QueryVisibleDocks(IntPtr.Zero, QueryTypeEnum.ActiveQuery, callback, ref queryId));
             ended.WaitOne(TimeSpan.FromMilliseconds(Timeout)); // the provider's lock holds EndQueryVisibleDocks until the callback returns
             Print("EndQueryVisibleDocks", MsApi.EndQueryVisibleDocks(queryId));
+            ended.Dispose();
             GC.KeepAlive(callback);
         }
 

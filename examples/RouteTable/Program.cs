@@ -23,14 +23,15 @@ namespace RouteTable
                 return 2;
             }
 
+            var gateway = IPAddress.Parse(args[3]);
             var created = IpRoutingHelper.CreateIpForwardEntry(new IpForwardEntry
             {
                 Destination = IPAddress.Parse(args[1]),
                 Mask = IPAddress.Parse(args[2]),
-                Gateway = IPAddress.Parse(args[3]),
+                Gateway = gateway,
                 InterfaceIndex = int.Parse(args[4]),
                 Metric = int.Parse(args[5]),
-                ForwardType = ForwardType.Direct,
+                ForwardType = gateway.Equals(IPAddress.Any) ? ForwardType.Direct : ForwardType.Indirect,
                 ForwardProtocol = ForwardProtocol.NETMGMT
             });
             Console.WriteLine("CreateIpForwardEntry: {0}", created);

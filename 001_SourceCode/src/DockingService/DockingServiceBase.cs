@@ -222,7 +222,7 @@ namespace DockingService
 			}
 			catch (ConfigurationErrorsException exception)
 			{
-				var configFile = ((ConfigurationErrorsException)exception.InnerException).Filename;
+				var configFile = (exception.InnerException as ConfigurationErrorsException)?.Filename;
 				if (configFile != null && File.Exists(configFile))
 				{
 					Trace.WriteLine("Try to delete " + configFile);

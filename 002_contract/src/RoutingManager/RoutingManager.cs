@@ -170,6 +170,7 @@ namespace DockingService.RoutingManager
 
                 // Start NetworkEventsManagerNetworkConenctivityChanged at worker thread to avoid SocketException: An operation was attempted on something that is not a socket at Socket.DoIoctl(IOControlCode ioControlCode, IOControlBuffer* ioBuffer)
                 NetworkEventsManagerNetworkConenctivityChanged(this, null); //// re-set metric at startup of the service
+                _networkEventsManager.NetworkConenctivityChanged -= NetworkEventsManagerNetworkConenctivityChanged;
                 _networkEventsManager.NetworkConenctivityChanged += NetworkEventsManagerNetworkConenctivityChanged;
 
             }, _cancellationSource.Token);
@@ -435,6 +436,8 @@ namespace DockingService.RoutingManager
         public void Dispose()
         {
             this.Stop();
+            this._checkRountingTableTimer.Dispose();
+            this._wlanManager.L3Connected -= WlanManagerL3Connected;
             this._networkEventsManager.Dispose();
             this._wlanManager.Dispose();
         }

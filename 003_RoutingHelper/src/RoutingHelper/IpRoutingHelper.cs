@@ -63,7 +63,11 @@ namespace RoutingHelper
                 var size = 0;
                 GetIpForwardTable(pTcpTable, ref size, true);
                 pTcpTable = Marshal.AllocHGlobal(size);
-                GetIpForwardTable(pTcpTable, ref size, true);
+                if (GetIpForwardTable(pTcpTable, ref size, true) != Success)
+                {
+                    Marshal.FreeHGlobal(pTcpTable);
+                    return null;
+                }
 
                 // Create a new IpForwardTable containing the pointer returned by GetIpForwardTable
                 var ipForwardTable = (IpForwardTable)Marshal.PtrToStructure(pTcpTable, typeof(IpForwardTable));

@@ -120,6 +120,15 @@ namespace DockingService.AutoDockManager
             }
 
             _tracer.WriteDebugLog("Auto dock thread ended");
+            lock (_threadLocker)
+            {
+                _thread = null;
+            }
+
+            if (_autoDockEnabled || _autoScanEnabled)
+            {
+                UpdateThread(); // a flag was switched on again while this thread was leaving its loop
+            }
         }
 
         private void ScanAndDock()

@@ -134,7 +134,7 @@ namespace DockingService.Utils
                     break;
                 }
 
-                regString = pattern + "\\.[log|txt]+\\.(\\d{4}-\\d\\d-\\d\\d)\\.(\\d)$";
+                regString = pattern + "\\.[log|txt]+\\.(\\d{4}-\\d\\d-\\d\\d)\\.(\\d+)$";
                 matches = Regex.Matches(fileName, regString);
                 if (matches.Count == 1 && matches[0].Groups.Count == 3)
                 {
@@ -164,7 +164,7 @@ namespace DockingService.Utils
                     break;
                 }
 
-                regString = pattern + "_(\\d)\\.[log|txt]+$";
+                regString = pattern + "_(\\d+)\\.[log|txt]+$";
                 matches = Regex.Matches(fileName, regString);
                 if (matches.Count == 1)
                 {

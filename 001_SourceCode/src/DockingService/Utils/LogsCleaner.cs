@@ -55,10 +55,8 @@ namespace DockingService.Utils
                 }
                 _timer.Dispose();
             }
-            else
-            {
-                _timer = new System.Timers.Timer();
-            }
+
+            _timer = new System.Timers.Timer();
 
             ThreadPool.QueueUserWorkItem(StartCleaningLogsFolder);
 
@@ -131,10 +129,6 @@ namespace DockingService.Utils
                 fileData.ParseFileName();        
                 result.Add(fileData);
             }
-
-            const int MaxLogsSizeMb = 30;
-
-            MaxLogsSize = MaxLogsSizeMb;
 
             var sortedGroups = CalculateOrder(result);
             MarkToDelete(sortedGroups);

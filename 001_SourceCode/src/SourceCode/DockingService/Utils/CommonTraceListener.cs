@@ -239,7 +239,8 @@ namespace DockingSrevice.Utils
 
         public override void WriteLine(string message)
         {
-            if (ActiveTraceLevel == TraceLevel.Info)
+            if (ActiveTraceLevel == TraceLevel.Info
+                || ActiveTraceLevel == TraceLevel.Verbose)
             {
                 _log.Debug(message);
             }

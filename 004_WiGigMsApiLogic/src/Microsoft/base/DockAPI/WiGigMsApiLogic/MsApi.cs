@@ -109,6 +109,12 @@ namespace WiGigMsApiLogic
             task.ContinueWith(t =>
             // ReSharper disable PossibleMultipleEnumeration - It will iterate only one time
             {
+                if (t.IsFaulted)
+                {
+                    _tracer.WriteErrorLog($"QueryVisibleDocks - scan failed: {t.Exception}");
+                }
+
+                var endResult = t.IsFaulted ? ErrorCodes.ERROR_GEN_FAILURE : ErrorCodes.ERROR_NO_MORE_ITEMS;
                 lock (ScanCallbacks)
                 {
                     foreach (var item in ScanCallbacks)
@@ -116,7 +122,7 @@ namespace WiGigMsApiLogic
                         var cb = item.Value.CallBack;
                         var context = item.Value.Context;
                         var queryId = item.Key;
-                        foreach (var dockStationInfo in t.Result)
+                        foreach (var dockStationInfo in t.IsFaulted ? new DockStation[0] : t.Result)
                         {
                             var p = Manager.GetDockProfile(dockStationInfo);
                             var visibleDock = new VisibleDock
@@ -148,10 +154,10 @@ namespace WiGigMsApiLogic
                         try
                         {
                             _tracer.WriteDebugLog(
-                                $"Invoking query callback - queryId: {queryId}, result: ERROR_NO_MORE_ITEMS");
+                                $"Invoking query callback - queryId: {queryId}, result: {endResult}");
                             if (!item.Value.Fired)
                             {
-                                cb(queryId, context, ErrorCodes.ERROR_NO_MORE_ITEMS, null);
+                                cb(queryId, context, endResult, null);
                                 item.Value.Fired = true;
                             }
                         }
@@ -389,7 +395,7 @@ namespace WiGigMsApiLogic
                         newDock,
                         oldDock = _previousScanResults.FirstOrDefault(oldDock => oldDock.DockId.Equals(newDock.DockId))
                     })
-                    .Where(b => !b.newDock.IsDocked && (b.oldDock == null || b.oldDock.IsDocked))
+                    .Where(b => !b.newDock.IsDocked && b.oldDock != null && b.oldDock.IsDocked)
                     .Select(b => new DockProfile
                     {
                         DisplayName = b.newDock.Name,
@@ -398,7 +404,7 @@ namespace WiGigMsApiLogic
                     });
                 foreach (var dockProfile in newlyDockedDocks) // Send docked connected events
                 {
-                    foreach (var item in ConnectionListeners)
+                    foreach (var item in GetConnectionListeners())
                     {
                         _tracer.WriteDebugLog(
                             $"Invoking ConnectionStateListener {item.Key}, kind: {ConnectionKindEnum.Connect}, profile: {dockProfile}");
@@ -408,7 +414,7 @@ namespace WiGigMsApiLogic
 
                 foreach (var dockProfile2 in newlyUndockedDocks) // Send docked disconnected events
                 {
-                    foreach (var item in ConnectionListeners)
+                    foreach (var item in GetConnectionListeners())
                     {
                         _tracer.WriteDebugLog(
                             $"Invoking ConnectionStateListener {item.Key}, kind: {ConnectionKindEnum.Disconnect}, profile: {dockProfile2}");
@@ -456,7 +462,7 @@ namespace WiGigMsApiLogic
 
                     }
                     
-                    foreach (var item in ConnectionListeners) // Send docked connected events
+                    foreach (var item in GetConnectionListeners()) // Send docked connected events
                     {
                         _tracer.WriteDebugLog(
                             $"Invoking ConnectionStateListener {item.Key}, kind: {ConnectionKindEnum.Connect}, profile: {profile}");
@@ -494,7 +500,7 @@ namespace WiGigMsApiLogic
                     Manager.UpdateDockProfileEnableAutoConnect(dockStation, false);
                     var dockTask = Manager.UnDockAllAsync(dockStation, true);
                     dockTask.Wait();
-                    foreach (var item in ConnectionListeners) // Send docked disconnected events
+                    foreach (var item in GetConnectionListeners()) // Send docked disconnected events
                     {
                         _tracer.WriteDebugLog(
                             $"Invoking ConnectionStateListener {item.Key}, kind: {ConnectionKindEnum.Disconnect}, profile: {profile}");
@@ -609,6 +615,18 @@ namespace WiGigMsApiLogic
             profile.DeviceId = DeviceId;
             profile.DisplayName = p.ProfileName;
             profile.Bssid = p.DockId;
+        }
+
+        /// <summary>
+        /// The registered listeners, taken under the lock that registration takes, so that events go out while
+        /// others register or unregister.
+        /// </summary>
+        private static KeyValuePair<ulong, ConnectionListenerInfo>[] GetConnectionListeners()
+        {
+            lock (ConnectionListeners)
+            {
+                return ConnectionListeners.ToArray();
+            }
         }
 
         #endregion
