@@ -6,7 +6,6 @@ using System.IO;
 using System.Linq;
 using service::DockingService;
 using service::DockingService.Utils;
-using service::DockingSrevice.Utils;
 using Xunit;
 
 namespace Tests

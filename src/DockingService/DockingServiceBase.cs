@@ -2,7 +2,6 @@ using DockingService.AutoDockManager;
 using DockingService.Properties;
 using DockingService.RoutingManager;
 using DockingService.Utils;
-using DockingSrevice.Utils;
 using Microsoft.Win32;
 using System;
 using System.Configuration;

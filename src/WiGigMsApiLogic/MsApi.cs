@@ -8,7 +8,7 @@ using System.Text;
 using System.Threading;
 using System.Timers;
 using DockingManager;
-using DockingSrevice.Utils;
+using DockingService.Utils;
 using WiGigMsApiLogic.Properties;
 using Timer = System.Timers.Timer;
 

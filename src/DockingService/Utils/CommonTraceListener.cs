@@ -5,7 +5,7 @@ using System.IO;
 using System.Reflection;
 using log4net;
 
-namespace DockingSrevice.Utils
+namespace DockingService.Utils
 {
     public sealed class CommonTraceListener : TraceListener
     {
