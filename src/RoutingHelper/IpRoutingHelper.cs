@@ -14,7 +14,7 @@ namespace RoutingHelper
         /// <returns> Returns 0 on success or an error code when the operation failed. </returns>
         [DllImport("Iphlpapi.dll", EntryPoint = "CreateIpForwardEntry", CharSet = CharSet.Auto)]
         [return: MarshalAs(UnmanagedType.U4)]
-        private static extern int CreateIpForwardEntry(ref IpFowardRow pRoute);
+        private static extern int CreateIpForwardEntry(ref IpForwardRow pRoute);
 
         [DllImport("Iphlpapi.dll", EntryPoint = "GetIpForwardTable", CharSet = CharSet.Auto)]
         [return: MarshalAs(UnmanagedType.U4)]
@@ -28,7 +28,7 @@ namespace RoutingHelper
         {
             try
             {
-                var route = new IpFowardRow
+                var route = new IpForwardRow
                 {
                     dwForwardDest = BitConverter.ToUInt32(entry.Destination.GetAddressBytes(), 0),
                     dwForwardMask = BitConverter.ToUInt32(entry.Mask.GetAddressBytes(), 0),
@@ -59,29 +59,29 @@ namespace RoutingHelper
             try
             {
                 // Call GetIpForwardTable with a null pointer so we get the number of bytes needed
-                var pTcpTable = IntPtr.Zero;
+                var pIpForwardTable = IntPtr.Zero;
                 var size = 0;
-                GetIpForwardTable(pTcpTable, ref size, true);
-                pTcpTable = Marshal.AllocHGlobal(size);
-                if (GetIpForwardTable(pTcpTable, ref size, true) != Success)
+                GetIpForwardTable(pIpForwardTable, ref size, true);
+                pIpForwardTable = Marshal.AllocHGlobal(size);
+                if (GetIpForwardTable(pIpForwardTable, ref size, true) != Success)
                 {
-                    Marshal.FreeHGlobal(pTcpTable);
+                    Marshal.FreeHGlobal(pIpForwardTable);
                     return null;
                 }
 
                 // Create a new IpForwardTable containing the pointer returned by GetIpForwardTable
-                var ipForwardTable = (IpForwardTable)Marshal.PtrToStructure(pTcpTable, typeof(IpForwardTable));
+                var ipForwardTable = (IpForwardTable)Marshal.PtrToStructure(pIpForwardTable, typeof(IpForwardTable));
 
                 // Create the new IpForwardEntry list to store the values
                 var ipForwardEntries = new IpForwardEntry[ipForwardTable.Size];
 
                 // Get the pointer to the first element of the array
-                var p = pTcpTable + Marshal.SizeOf(ipForwardTable.Size);
+                var p = pIpForwardTable + Marshal.SizeOf(ipForwardTable.Size);
 
                 for (var i = 0; i < ipForwardTable.Size; i++)
                 {
                     // Convert the pointer to a IpForwardRow
-                    var row = (IpFowardRow)Marshal.PtrToStructure(p, typeof(IpFowardRow));
+                    var row = (IpForwardRow)Marshal.PtrToStructure(p, typeof(IpForwardRow));
 
                     // Add the converted IpForwardEntry to the array
                     ipForwardEntries[i] = new IpForwardEntry
@@ -96,11 +96,11 @@ namespace RoutingHelper
                     };
 
                     // Move the pointer to the next element of the array
-                    p += Marshal.SizeOf(typeof(IpFowardRow));
+                    p += Marshal.SizeOf(typeof(IpForwardRow));
                 }
 
                 // Free the memory allocated on the Heap.
-                Marshal.FreeHGlobal(pTcpTable);
+                Marshal.FreeHGlobal(pIpForwardTable);
 
                 return ipForwardEntries;
             }

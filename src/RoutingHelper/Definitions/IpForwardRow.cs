@@ -8,11 +8,11 @@ namespace RoutingHelper
     {
         public uint Size;
         [MarshalAs(UnmanagedType.ByValArray, SizeConst=1)]
-        public IpFowardRow[] Table;
+        public IpForwardRow[] Table;
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    internal struct IpFowardRow
+    internal struct IpForwardRow
     {
         [MarshalAs(UnmanagedType.U4)]
         public uint dwForwardDest;   // destination IP address  ( byte-order must be reversed )
