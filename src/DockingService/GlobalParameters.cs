@@ -30,7 +30,7 @@ namespace DockingService
         private const Int32 DefaultIsCheckRoutingTableEnabled = 0;
         private const Int32 DefaultIsDisconnect11acEnabled = 1;
 
-        private static readonly string DefaultPathToMsDockingPorvider =
+        private static readonly string DefaultPathToMsDockingProvider =
                 Path.Combine(Environment.GetFolderPath(
                                                 Environment.Is64BitOperatingSystem 
                                                 ? Environment.SpecialFolder.ProgramFilesX86
@@ -198,7 +198,7 @@ namespace DockingService
                 value = Microsoft.Win32.Registry.GetValue(
                     RegistryPathDockingServiceFolder,
                     "PathToMsDockingProvider",
-                    DefaultPathToMsDockingPorvider);
+                    DefaultPathToMsDockingProvider);
 
                 GlobalParameters.PathToMsDockingProvider = (String)value;
 
@@ -228,7 +228,7 @@ namespace DockingService
                 GlobalParameters.AutoScanEnabled = true;
                 GlobalParameters.MaxStorageBufferSize = DefaultMaxStorageBufferSize;
                 GlobalParameters.IsMaxStorageVidPidUpdateEnabled = true;
-                GlobalParameters.PathToMsDockingProvider = DefaultPathToMsDockingPorvider;
+                GlobalParameters.PathToMsDockingProvider = DefaultPathToMsDockingProvider;
                 GlobalParameters.IsCheckRoutingTableEnabled = false;
                 GlobalParameters.IsDisconnect11acEnabled = true;
             }
