@@ -46,8 +46,8 @@ namespace DockingService
 			{
 				// init LogsCleaner
 				LogsCleaner.TracerInstance = _tracer;
-				LogsCleaner.Interval = (int)Properties.Settings.Default.LogsCleanerIntervalMinutes;
-				LogsCleaner.MaxLogsSize = (int)Properties.Settings.Default.LogsCleanerMaxSizeMB;
+				LogsCleaner.Interval = Properties.Settings.Default.LogsCleanerIntervalMinutes;
+				LogsCleaner.MaxLogsSize = Properties.Settings.Default.LogsCleanerMaxSizeMB;
 				LogsCleaner.Start();
 			}
 			catch (Exception)
@@ -282,9 +282,7 @@ namespace DockingService
         {
             try
             {
-                const string path = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion\WirelessDocking\DockingProviderDLLs";
-
-                Registry.SetValue(path, "Talvavan", GlobalParameters.PathToMsDockingProvider);
+                Registry.SetValue(GlobalParameters.RegistryPathToMsDockingProvider, "Talvavan", GlobalParameters.PathToMsDockingProvider);
             }
             catch (Exception exception)
             {

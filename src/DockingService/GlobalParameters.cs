@@ -144,7 +144,7 @@ namespace DockingService
                     "IsRoutingServiceEnabled",
                     DefaultIsRoutingServiceEnabled);
 
-                GlobalParameters.IsRoutingServiceEnabled = (Int32)value > 0 ? true : false;
+                GlobalParameters.IsRoutingServiceEnabled = (Int32)value > 0;
 
                 value = Microsoft.Win32.Registry.GetValue(
                     RegistryPathDockingServiceFolder,
@@ -165,21 +165,21 @@ namespace DockingService
                     "AutoDockEnabled",
                     DefaultAutoDockEnabled);
 
-                GlobalParameters.AutoDockEnabled = (Int32)value > 0 ? true : false;
+                GlobalParameters.AutoDockEnabled = (Int32)value > 0;
 
                 value = Microsoft.Win32.Registry.GetValue(
                     RegistryPathDockingServiceFolder,
                     "AutoScanEnabled",
                     DefaultAutoScanEnabled);
 
-                GlobalParameters.AutoScanEnabled = (Int32)value > 0 ? true : false;
+                GlobalParameters.AutoScanEnabled = (Int32)value > 0;
 
                 value = Microsoft.Win32.Registry.GetValue(
                     RegistryPathDockingServiceFolder,
                     "AutoCheckMsDockingAPIEntry",
                     DefaultAutoCheckMsDockingAPIEntry);
 
-                GlobalParameters.AutoCheckMsDockingAPIEntry = (Int32)value > 0 ? true : false;
+                GlobalParameters.AutoCheckMsDockingAPIEntry = (Int32)value > 0;
 
                 value = Microsoft.Win32.Registry.GetValue(
                     RegistryPathDockingServiceFolder,
@@ -193,7 +193,7 @@ namespace DockingService
                     "MaxStorageVidPidUpdateEnabled",
                     DefaultIsMaxStorageVidPidUpdateEnabled);
 
-                GlobalParameters.IsMaxStorageVidPidUpdateEnabled = (Int32) value > 0 ? true : false;
+                GlobalParameters.IsMaxStorageVidPidUpdateEnabled = (Int32) value > 0;
 
                 value = Microsoft.Win32.Registry.GetValue(
                     RegistryPathDockingServiceFolder,
@@ -207,14 +207,14 @@ namespace DockingService
                     "IsCheckRoutingTableEnabled",
                     DefaultIsCheckRoutingTableEnabled);
 
-                GlobalParameters.IsCheckRoutingTableEnabled = (Int32)value > 0 ? true : false;
+                GlobalParameters.IsCheckRoutingTableEnabled = (Int32)value > 0;
 
                 value = Microsoft.Win32.Registry.GetValue(
                     RegistryPathDockingServiceFolder,
                     "IsDisconnect11acEnabled",
                     DefaultIsDisconnect11acEnabled);
 
-                GlobalParameters.IsDisconnect11acEnabled = (Int32)value > 0 ? true : false;
+                GlobalParameters.IsDisconnect11acEnabled = (Int32)value > 0;
             }
             catch (Exception ex)
             {
