@@ -8,7 +8,7 @@ using System.Runtime.InteropServices.ComTypes;
 namespace DockingService.RoutingManager {
     #region objects
 
-    class NetworkConenctivityChangedEventArgs {
+    class NetworkConnectivityChangedEventArgs {
         internal NetworkConnection Network;
         internal NLM_CONNECTIVITY NewConnectivity;
     }
@@ -62,7 +62,7 @@ namespace DockingService.RoutingManager {
 
             public void NetworkConnectivityChanged(Guid networkId, NLM_CONNECTIVITY newConnectivity) {
                 try {
-                    if (this._manager.NetworkConenctivityChanged != null) {
+                    if (this._manager.NetworkConnectivityChanged != null) {
                         var netobj = this._manager._manager.GetNetwork(networkId);
                         if (netobj == null) return;
                         var conn = netobj.GetNetworkConnections().Cast<INetworkConnection>().FirstOrDefault();
@@ -78,7 +78,7 @@ namespace DockingService.RoutingManager {
                             NetworkName = netobj.GetName(),
                             Connectivity = conn.GetConnectivity()
                         };
-                        this._manager.NetworkConenctivityChanged(this, new NetworkConenctivityChangedEventArgs() {
+                        this._manager.NetworkConnectivityChanged(this, new NetworkConnectivityChangedEventArgs() {
                             NewConnectivity = newConnectivity,
                             Network = nconn
                         });
@@ -98,7 +98,7 @@ namespace DockingService.RoutingManager {
         }
         #endregion
 
-        internal event EventHandler<NetworkConenctivityChangedEventArgs> NetworkConenctivityChanged;
+        internal event EventHandler<NetworkConnectivityChangedEventArgs> NetworkConnectivityChanged;
 
         NetworkEventsSink _eventsSink;
         INetworkListManager _manager;

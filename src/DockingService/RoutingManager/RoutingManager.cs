@@ -22,7 +22,7 @@ namespace DockingService.RoutingManager
         private NetworkEventsManager _networkEventsManager = new NetworkEventsManager();
         private DockingManager.LinkManager.LinkManager _wlanManager = new DockingManager.LinkManager.LinkManager();
         private Tracer _tracer = new Tracer("RoutingManager");
-        private System.Timers.Timer _checkRountingTableTimer = new System.Timers.Timer();
+        private System.Timers.Timer _checkRoutingTableTimer = new System.Timers.Timer();
         private uint _highMetric = 255;
         private object _locker = new object();
         private object _lockerL3Connected = new object();
@@ -34,9 +34,9 @@ namespace DockingService.RoutingManager
         public RoutingManager()
         {
             IsCheckRoutingTableEnabled = false;
-            _checkRountingTableTimer.Elapsed += CheckRoutingTableElapsed;
-            _checkRountingTableTimer.AutoReset = false;
-            _checkRountingTableTimer.Interval = 5000; // 5 second
+            _checkRoutingTableTimer.Elapsed += CheckRoutingTableElapsed;
+            _checkRoutingTableTimer.AutoReset = false;
+            _checkRoutingTableTimer.Interval = 5000; // 5 second
             _wlanManager.L3Connected += WlanManagerL3Connected;
         }
 
@@ -165,13 +165,13 @@ namespace DockingService.RoutingManager
             {
                 if (IsCheckRoutingTableEnabled)
                 {
-                    _checkRountingTableTimer.Start();
+                    _checkRoutingTableTimer.Start();
                 }
 
-                // Start NetworkEventsManagerNetworkConenctivityChanged at worker thread to avoid SocketException: An operation was attempted on something that is not a socket at Socket.DoIoctl(IOControlCode ioControlCode, IOControlBuffer* ioBuffer)
-                NetworkEventsManagerNetworkConenctivityChanged(this, null); //// re-set metric at startup of the service
-                _networkEventsManager.NetworkConenctivityChanged -= NetworkEventsManagerNetworkConenctivityChanged;
-                _networkEventsManager.NetworkConenctivityChanged += NetworkEventsManagerNetworkConenctivityChanged;
+                // Start NetworkEventsManagerNetworkConnectivityChanged at worker thread to avoid SocketException: An operation was attempted on something that is not a socket at Socket.DoIoctl(IOControlCode ioControlCode, IOControlBuffer* ioBuffer)
+                NetworkEventsManagerNetworkConnectivityChanged(this, null); //// re-set metric at startup of the service
+                _networkEventsManager.NetworkConnectivityChanged -= NetworkEventsManagerNetworkConnectivityChanged;
+                _networkEventsManager.NetworkConnectivityChanged += NetworkEventsManagerNetworkConnectivityChanged;
 
             }, _cancellationSource.Token);
         }
@@ -270,7 +270,7 @@ namespace DockingService.RoutingManager
                     //// Restart timer after processing is completed to avoid potential duplication of processing
                     if (IsCheckRoutingTableEnabled && sender != null)
                     {
-                        _checkRountingTableTimer.Start();
+                        _checkRoutingTableTimer.Start();
                     }
 
                     _tracer.WriteDebugLog("CheckRoutingTableElapsed - End");
@@ -291,7 +291,7 @@ namespace DockingService.RoutingManager
             }
         }
 
-        private void NetworkEventsManagerNetworkConenctivityChanged(object sender, NetworkConenctivityChangedEventArgs e)
+        private void NetworkEventsManagerNetworkConnectivityChanged(object sender, NetworkConnectivityChangedEventArgs e)
         {
             lock (_locker)
             {
@@ -323,19 +323,19 @@ namespace DockingService.RoutingManager
                         {
                             if (!connectionToUpdate.connection.IsConnected)
                             {
-                                _tracer.WriteDebugLog("NetworkEventsManagerNetworkConenctivityChanged - Adapter {0} disconnected. Setting metric {1} adapter: {2} -> {3}", adapterInfo.Description, adapterInfo.Id, adapterInfo.Metric, 0);
+                                _tracer.WriteDebugLog("NetworkEventsManagerNetworkConnectivityChanged - Adapter {0} disconnected. Setting metric {1} adapter: {2} -> {3}", adapterInfo.Description, adapterInfo.Id, adapterInfo.Metric, 0);
                                 SetAdapterMetric(adapterInfo.Index, 0);
                             }
                             else if (connectionToUpdate.connection.IsConnectedToInternet)
                             {
-                                _tracer.WriteDebugLog("NetworkEventsManagerNetworkConenctivityChanged - Adapter {0} conencted to internet. Setting metric {1} adapter: {2} -> {3}", adapterInfo.Description, adapterInfo.Id, adapterInfo.Metric, 0);
+                                _tracer.WriteDebugLog("NetworkEventsManagerNetworkConnectivityChanged - Adapter {0} conencted to internet. Setting metric {1} adapter: {2} -> {3}", adapterInfo.Description, adapterInfo.Id, adapterInfo.Metric, 0);
                                 SetAdapterMetric(adapterInfo.Index, 0);
                             }
                             else
                             {
                                 if (connectionToUpdate.dockEntry.Is11ad || (!connectionToUpdate.dockEntry.Is11ad && connectionToUpdate.dockEntry.IsConnected))
                                 {
-                                    _tracer.WriteDebugLog("NetworkEventsManagerNetworkConenctivityChanged - Adapter {0} not conencted to internet. Setting metric {1} adapter: {2} -> {3}", adapterInfo.Description, adapterInfo.Id, adapterInfo.Metric, _highMetric);
+                                    _tracer.WriteDebugLog("NetworkEventsManagerNetworkConnectivityChanged - Adapter {0} not conencted to internet. Setting metric {1} adapter: {2} -> {3}", adapterInfo.Description, adapterInfo.Id, adapterInfo.Metric, _highMetric);
                                 }
 
                                 SetAdapterMetric(adapterInfo.Index, _highMetric);
@@ -345,7 +345,7 @@ namespace DockingService.RoutingManager
                 }
                 catch (Exception ex)
                 {
-                    _tracer.WriteDebugLog("NetworkEventsManagerNetworkConenctivityChanged - Exception occured: {0}", ex);
+                    _tracer.WriteDebugLog("NetworkEventsManagerNetworkConnectivityChanged - Exception occured: {0}", ex);
                 }
             }
 
@@ -426,7 +426,7 @@ namespace DockingService.RoutingManager
         public void Stop()
         {
             IsCheckRoutingTableEnabled = false;
-            _networkEventsManager.NetworkConenctivityChanged -= NetworkEventsManagerNetworkConenctivityChanged;
+            _networkEventsManager.NetworkConnectivityChanged -= NetworkEventsManagerNetworkConnectivityChanged;
 
             if (_worker == null || _cancellationSource == null || _worker.IsCompleted) return;
 
@@ -436,7 +436,7 @@ namespace DockingService.RoutingManager
         public void Dispose()
         {
             this.Stop();
-            this._checkRountingTableTimer.Dispose();
+            this._checkRoutingTableTimer.Dispose();
             this._wlanManager.L3Connected -= WlanManagerL3Connected;
             this._networkEventsManager.Dispose();
             this._wlanManager.Dispose();
