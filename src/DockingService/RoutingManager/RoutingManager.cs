@@ -183,7 +183,7 @@ namespace DockingService.RoutingManager
                 _tracer.WriteDebugLog("CheckRoutingTableElapsed - Begin");
                 try
                 {
-                    var firstConnectedDock = Enumerable.FirstOrDefault(_wlanManager.GetCachedScanResults(), d => d.NetworkEntries.Any(ne => ne.IsConnected));
+                    var firstConnectedDock = _wlanManager.GetCachedScanResults().FirstOrDefault(d => d.NetworkEntries.Any(ne => ne.IsConnected));
                     if (firstConnectedDock != null)
                     {
                         _tracer.WriteDebugLog("CheckRoutingTableElapsed - Currently connected to dock: {0}", firstConnectedDock.Name);
