@@ -3,7 +3,7 @@ using System.Linq;
 namespace WiGigMsApiLogic
 {
     /// <summary>
-    /// A pairing in progress, cached in MsApi.CashedInternalProfiles under its pairing id.
+    /// A pairing in progress, cached in MsApi.CachedInternalProfiles under its pairing id.
     /// </summary>
     internal class DockProfileWrapper
     {
@@ -21,7 +21,7 @@ namespace WiGigMsApiLogic
         /// </summary>
         public static DockProfileWrapper GetProfile(string bssid)
         {
-            return MsApi.CashedInternalProfiles.Values.FirstOrDefault(p => p.Bssid.Equals(bssid));
+            return MsApi.CachedInternalProfiles.Values.FirstOrDefault(p => p.Bssid.Equals(bssid));
         }
 
         /// <summary>
@@ -30,10 +30,10 @@ namespace WiGigMsApiLogic
         public static DockProfileWrapper UpdateInternalProfile(ulong pairingId, string bssid, PairingMethodsEnum pairingMethod)
         {
             DockProfileWrapper profile;
-            if (!MsApi.CashedInternalProfiles.TryGetValue(pairingId, out profile))
+            if (!MsApi.CachedInternalProfiles.TryGetValue(pairingId, out profile))
             {
                 profile = new DockProfileWrapper();
-                MsApi.CashedInternalProfiles[pairingId] = profile;
+                MsApi.CachedInternalProfiles[pairingId] = profile;
             }
 
             profile.Bssid = bssid;
@@ -46,9 +46,9 @@ namespace WiGigMsApiLogic
         /// </summary>
         public static void CleanupCachedProfiles(string bssid)
         {
-            foreach (var pairingId in MsApi.CashedInternalProfiles.Where(p => p.Value.Bssid.Equals(bssid)).Select(p => p.Key).ToList())
+            foreach (var pairingId in MsApi.CachedInternalProfiles.Where(p => p.Value.Bssid.Equals(bssid)).Select(p => p.Key).ToList())
             {
-                MsApi.CashedInternalProfiles.Remove(pairingId);
+                MsApi.CachedInternalProfiles.Remove(pairingId);
             }
         }
     }

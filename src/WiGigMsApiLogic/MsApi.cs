@@ -22,7 +22,7 @@ namespace WiGigMsApiLogic
         private static readonly DockingManager.DockingManager Manager = new DockingManager.DockingManager();
         private static readonly Guid DeviceId = Guid.Parse("23BFE557-FA47-4546-B880-E19AA9FC595D");
         private static bool _isPairing;
-        private static readonly Timer DicoverDockTimer = new Timer(5000d);
+        private static readonly Timer DiscoverDockTimer = new Timer(5000d);
         private static DockStation[] _previousScanResults;
         private static readonly Dictionary<ulong, ConnectionListenerInfo> ConnectionListeners =
             new Dictionary<ulong, ConnectionListenerInfo>();
@@ -30,13 +30,13 @@ namespace WiGigMsApiLogic
             new Dictionary<ulong, List<Profile>>();
         private static readonly Dictionary<ulong, QueryCallBackInfo> ScanCallbacks =
             new Dictionary<ulong, QueryCallBackInfo>();
-        internal static readonly Dictionary<ulong, DockProfileWrapper> CashedInternalProfiles =
+        internal static readonly Dictionary<ulong, DockProfileWrapper> CachedInternalProfiles =
             new Dictionary<ulong, DockProfileWrapper>();
         private static readonly object QueryRadioStateLocker = new object();
         private static readonly object QueryConnectionStateLocker = new object();
         private static readonly object PairingLocker = new object();
         private static readonly object ConnectionListenerLocker = new object();
-        private static readonly object DicoverDockTimerElapsedLocker = new object();
+        private static readonly object DiscoverDockTimerElapsedLocker = new object();
         private static readonly object DisconnectLocker = new object();
         private static readonly object AutoConnectLocker = new object();
         private static readonly object DelDockProfileLocker = new object();
@@ -209,7 +209,7 @@ namespace WiGigMsApiLogic
 
                 if (internalProfile != null)
                 {
-                    pairingId = CashedInternalProfiles.First(t => t.Value.Bssid.Equals(dock.Bssid)).Key;
+                    pairingId = CachedInternalProfiles.First(t => t.Value.Bssid.Equals(dock.Bssid)).Key;
                     needInput = 0;
 
                     _tracer.WriteDebugLog(
@@ -253,7 +253,7 @@ namespace WiGigMsApiLogic
                 try
                 {
                     _isPairing = false;
-                    var found = CashedInternalProfiles.TryGetValue(pairingId, out var internalProfile);
+                    var found = CachedInternalProfiles.TryGetValue(pairingId, out var internalProfile);
                     if (!found)
                     {
                         _tracer.WriteDebugLog(
@@ -320,9 +320,9 @@ namespace WiGigMsApiLogic
                     ConnectionListeners.Add(registration, new ConnectionListenerInfo(listener, context));
                     if (ConnectionListeners.Count == 1)
                     {
-                        DicoverDockTimer.AutoReset = true;
-                        DicoverDockTimer.Elapsed += DicoverDockTimerElapsed;
-                        DicoverDockTimer.Enabled = true;
+                        DiscoverDockTimer.AutoReset = true;
+                        DiscoverDockTimer.Elapsed += DiscoverDockTimerElapsed;
+                        DiscoverDockTimer.Enabled = true;
                     }
                 }
                 return ErrorCodes.SUCCESS;
@@ -342,9 +342,9 @@ namespace WiGigMsApiLogic
                         ConnectionListeners.Remove(registration);
                         if (ConnectionListeners.Count < 1)
                         {
-                            DicoverDockTimer.AutoReset = false;
-                            DicoverDockTimer.Enabled = false;
-                            DicoverDockTimer.Elapsed -= DicoverDockTimerElapsed;
+                            DiscoverDockTimer.AutoReset = false;
+                            DiscoverDockTimer.Enabled = false;
+                            DiscoverDockTimer.Elapsed -= DiscoverDockTimerElapsed;
                         }
                     }
                     else
@@ -357,10 +357,10 @@ namespace WiGigMsApiLogic
             }
         }
 
-        private static void DicoverDockTimerElapsed(object sender, ElapsedEventArgs e)
+        private static void DiscoverDockTimerElapsed(object sender, ElapsedEventArgs e)
         {
-            _tracer.WriteDebugLog("Inside DicoverDockTimerElapsed");
-            lock (DicoverDockTimerElapsedLocker)
+            _tracer.WriteDebugLog("Inside DiscoverDockTimerElapsed");
+            lock (DiscoverDockTimerElapsedLocker)
             {
                 if (_previousScanResults == null)
                 {
