@@ -180,7 +180,6 @@ namespace WiGigMsApiLogic
         {
             lock (ScanCallbacks)
             {
-                QueryCallBackInfo _;
                 if (ScanCallbacks.TryGetValue(queryid, out _))
                 {
                     ScanCallbacks.Remove(queryid);
@@ -198,8 +197,8 @@ namespace WiGigMsApiLogic
                 var task = Manager.DiscoverDocksAsync();
                 task.Wait();
                 var result = task.Result;
-                var f = result.FirstOrDefault(d => d.DockId.Equals(dock.Bssid));
-                if (f == null)
+                var dockStation = result.FirstOrDefault(d => d.DockId.Equals(dock.Bssid));
+                if (dockStation == null)
                 {
                     _tracer.WriteDebugLog($"BeginPairWithDock: Requested dock not found {ErrorCodes.ERROR_NOT_FOUND}");
                     return ErrorCodes.ERROR_NOT_FOUND;
@@ -218,7 +217,7 @@ namespace WiGigMsApiLogic
                 }
 
                 _tracer.WriteDebugLog($"BeginPairWithDock - pairingId: {pairingId:X}, dock: {dock}");
-                var pairResult = Manager.BeginPairing(f, (PairingMethods)pairingMethod);
+                var pairResult = Manager.BeginPairing(dockStation, (PairingMethods)pairingMethod);
 
                 if (pairResult.Result == PairingError.UnsupportedPairingMethod)
                 {
@@ -412,14 +411,14 @@ namespace WiGigMsApiLogic
                     }
                 }
 
-                foreach (var dockProfile2 in newlyUndockedDocks) // Send docked disconnected events
+                foreach (var dockProfile in newlyUndockedDocks) // Send docked disconnected events
                 {
                     foreach (var item in GetConnectionListeners())
                     {
                         _tracer.WriteDebugLog(
-                            $"Invoking ConnectionStateListener {item.Key}, kind: {ConnectionKindEnum.Disconnect}, profile: {dockProfile2}");
+                            $"Invoking ConnectionStateListener {item.Key}, kind: {ConnectionKindEnum.Disconnect}, profile: {dockProfile}");
                         item.Value.Listener(item.Key, item.Value.Context, ConnectionKindEnum.Disconnect, 0,
-                            dockProfile2);
+                            dockProfile);
                     }
                 }
 
