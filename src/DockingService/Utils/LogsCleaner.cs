@@ -186,18 +186,18 @@ namespace DockingService.Utils
             while (MaxLogsSize < dir_size)
             {
                 KeyValuePair<List<FileData>, long> maxItem = new KeyValuePair<List<FileData>, long>();
-                int maxsGroupCount = 0;
+                int maxGroupCount = 0;
                 foreach (var pair in sortedGroups)
                 {
                     var currentGroupCount = pair.Key.Count(i => !i.MarkedToDelete);
-                    if (currentGroupCount > maxsGroupCount)
+                    if (currentGroupCount > maxGroupCount)
                     {
-                        maxsGroupCount = currentGroupCount;
+                        maxGroupCount = currentGroupCount;
                         maxItem = pair;
                     }
                 }
 
-                if (maxsGroupCount == 0)
+                if (maxGroupCount == 0)
                 {
 					return;
                 }
